@@ -1,0 +1,4 @@
+namespace AD9864_74SpiGui {
+  public partial class App {
+  }
+}

@@ -1,0 +1,9 @@
+namespace HadSdpSupport
+{
+    internal enum HadSdpConnectionState
+    {
+        Connected,
+        Disconnected,
+        Hold
+    }
+}

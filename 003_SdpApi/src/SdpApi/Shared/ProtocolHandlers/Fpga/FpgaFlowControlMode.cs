@@ -1,0 +1,9 @@
+namespace HadSdpSupport.ProtocolHandlers.Fpga
+{
+    internal enum FpgaFlowControlMode
+    {
+        Read,
+
+        Write
+    }
+}

@@ -1,0 +1,8 @@
+namespace HadSdpSupport.ProtocolHandlers.Spi
+{
+	public enum SpiMode
+	{
+		Buffer = 0,
+		Fifo = 1
+	}
+}
