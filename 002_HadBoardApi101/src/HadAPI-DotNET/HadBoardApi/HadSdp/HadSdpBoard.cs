@@ -726,11 +726,11 @@ namespace HadBoardApi.HadSdp
                         periphFound = true;
                     }
 
-                    periphSettings.Connection = param.SdoActive == 0x00 ? SpiConnection.SdoNotActive : SpiConnection.SdoActive;
-                    periphSettings.ClockMode = isContinuousClockEnabled ? SpiClockMode.ContinuousDataStream : SpiClockMode.PureSpi;
+                    periphSettings.Connection = param.SdoActive == 0x00 ? SpiConnection.ThreeWire : SpiConnection.FourWire;
+                    periphSettings.ClockMode = isContinuousClockEnabled ? SpiClockMode.Continuous : SpiClockMode.Burst;
 
-                    transactionObj.ReadTransferControl.ByteFirst = param.LsbFirst == 0x00 ? SpiByteFirst.LsbFirst : SpiByteFirst.MsbFirst;
-                    transactionObj.WriteTransferControl.ByteFirst = param.LsbFirst == 0x00 ? SpiByteFirst.LsbFirst : SpiByteFirst.MsbFirst;
+                    transactionObj.ReadTransferControl.ByteFirst = param.LsbFirst == 0x00 ? SpiByteFirst.Lsb : SpiByteFirst.Msb;
+                    transactionObj.WriteTransferControl.ByteFirst = param.LsbFirst == 0x00 ? SpiByteFirst.Lsb : SpiByteFirst.Msb;
 
                     maxAddressRange = param.LongInst == 0x00 ? 0x1F : 0x1FFF;
                     instructionLength = param.LongInst == 0x00 ? 1 : 2;
@@ -944,7 +944,7 @@ namespace HadBoardApi.HadSdp
 
                     var readData = transactionObj.GetReadData();
 
-                    if ((transactionObj.ReadTransferControl.ByteFirst == SpiByteFirst.LsbFirst) &&
+                    if ((transactionObj.ReadTransferControl.ByteFirst == SpiByteFirst.Lsb) &&
                         (readData.Length > 1))
                     {
                         readData = readData.Reverse().ToArray();
@@ -998,7 +998,7 @@ namespace HadBoardApi.HadSdp
 
                     var readData = transactionObj.GetReadData();
 
-                    if ((transactionObj.ReadTransferControl.ByteFirst == SpiByteFirst.LsbFirst) &&
+                    if ((transactionObj.ReadTransferControl.ByteFirst == SpiByteFirst.Lsb) &&
                         (readData.Length > 1))
                     {
                         readData = readData.Reverse().ToArray();
@@ -1168,13 +1168,13 @@ namespace HadBoardApi.HadSdp
             var dataIndex = 0;
             if (coerceAddressChange)
             {
-                address = (short)((byteFirstState == SpiByteFirst.LsbFirst) ? (address + dataLength - 1) : address);
+                address = (short)((byteFirstState == SpiByteFirst.Lsb) ? (address + dataLength - 1) : address);
             }
             var addrArray = BitConverter.GetBytes(address & maxAddressRange);
 
             if (instructionLength > 1)
             {
-                dataIndex = (byte)((byteFirstState == SpiByteFirst.LsbFirst) ? 1 : 0);
+                dataIndex = (byte)((byteFirstState == SpiByteFirst.Lsb) ? 1 : 0);
                 addressBytes[dataIndex] = addrArray[0];
                 dataIndex ^= 1;
             }
@@ -1212,7 +1212,7 @@ namespace HadBoardApi.HadSdp
                 writeBuffer[i] = addressBytes[i];
             }
 
-            if (byteFirstState == SpiByteFirst.LsbFirst)
+            if (byteFirstState == SpiByteFirst.Lsb)
             {
                 for (var i = (data.Length - 1); i >= 0; i--)
                 {
@@ -1235,7 +1235,7 @@ namespace HadBoardApi.HadSdp
             var byteFirstState = transactionObj.WriteTransferControl.ByteFirst;
             var dataIndex = 0;
 
-            if (byteFirstState == SpiByteFirst.LsbFirst)
+            if (byteFirstState == SpiByteFirst.Lsb)
             {
                 for (var i = (data.Length - 1); i >= 0; i--)
                 {
@@ -1318,7 +1318,7 @@ namespace HadBoardApi.HadSdp
         /// <summary>
         /// The core SPI transaction object.
         /// </summary>
-        private readonly SpiTransaction transactionObj = new SpiTransaction(SpiMode.SingleStream);
+        private readonly SpiTransaction transactionObj = new SpiTransaction(SpiMode.Buffer);
 
         /// <summary>
         /// The SPI master handler.
