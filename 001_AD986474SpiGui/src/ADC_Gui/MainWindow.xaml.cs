@@ -792,6 +792,13 @@ namespace AD9864_74SpiGui
         // 0x3F: SPI Test Register
         ab.AddRegister(new Register(0x3F, mw.reg0x3F));
 
+        // 0x38: Test Register 1 (tuning)
+        // 0x39: Test Register 2 (tuning)
+        // 0x3E: Tuning Register
+        ab.AddRegister(new Register(0x38, new TextBox()));
+        ab.AddRegister(new Register(0x39, new TextBox()));
+        ab.AddRegister(new Register(0x3E, new TextBox()));
+
         return ab;
       }
     } // class MemoryMap
