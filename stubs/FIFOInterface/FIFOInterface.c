@@ -36,9 +36,6 @@ static const short driverVersion[4] = { 1, 0, 3, 0 };
 static unsigned char registers[CHIP_SELECTS][REGISTERS];
 static int chipSelect = -1;
 static HadSpiParameters spiParameters;
-static HadSpiParameters channelParameters;
-static short usbPins[5];
-static int fpgaConfigured;
 static short outputWidth = 1;
 static int fifoFilled;
 static unsigned short fifo[FIFO_CHANNELS][FIFO_DEPTH];
@@ -68,7 +65,6 @@ int ControlUSB_IO(short usb1, short usb2, short usb3, short usb4, short usb5) {
   for (int i = 0; i < 5; i++)
     if (pins[i] != 0 && pins[i] != 1)
       return ERRCTRLUSB;
-  memcpy(usbPins, pins, sizeof pins);
   return 1;
 }
 
@@ -80,10 +76,7 @@ int SPI_InitFW(short channel, const HadSpiParameters *param) {
   return 1;
 }
 
-int SPI_InitChannel(const HadSpiParameters *param) {
-  channelParameters = *param;
-  return 1;
-}
+int SPI_InitChannel(const HadSpiParameters *param) { return 1; }
 
 /* Moves length bytes between the register map of the selected chip and data, from address on. */
 static int transfer(int address, unsigned char *data, int length, int read) {
@@ -135,7 +128,6 @@ int FPGAConfigure(const char *filename) {
   if (file == NULL)
     return ERRFILENOTFOUND;
   fclose(file);
-  fpgaConfigured = 1;
   return 1;
 }
 
