@@ -162,6 +162,9 @@ namespace HadBoardApi.Tests
             board.FpgaSpiWrite(FifoStatus, 0x08);
             Assert.True(board.GetFifoFullFlag(0));
             Assert.Equal(new ushort[] { 0x1234, 0x5678 }, board.CaptureFifoWords(2, 0));
+            var words = new ushort[3];
+            board.CaptureFifoWords(words, 2, 0);
+            Assert.Equal(new ushort[] { 0x1234, 0x5678, 0 }, words);
             Assert.Equal(new byte[] { 0x34, 0x12, 0x78, 0x56 }, board.CaptureFifoBytes(4, 0));
 
             Assert.Throws<ArgumentException>(() => board.FillFifos(0));

@@ -499,7 +499,7 @@ namespace HadBoardApi.HadSdp
                 try
                 {
                     var fifoData = FifoDataReader.Read(0, numWords);
-                    Array.Copy(fifoData, data, data.Length);
+                    Array.Copy(fifoData, data, numWords);
                 }
                 finally
                 {
