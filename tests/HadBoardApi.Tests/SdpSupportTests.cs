@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using HadSdpSupport;
 using HadSdpSupport.Boards;
 using HadSdpSupport.ProtocolHandlers;
@@ -43,6 +44,19 @@ namespace HadBoardApi.Tests
             Assert.False(control.IsOpen);
 
             Assert.Throws<ArgumentException>(() => control.Control(new uint[0], -1));
+
+            // Opens and closes from two threads at once are all counted.
+            const int opens = 100000;
+            var other = new Thread(() => { for (int i = 0; i < opens; i++) control.Open(); });
+            other.Start();
+            for (int i = 0; i < opens; i++) control.Open();
+            other.Join();
+            Assert.Equal(2 * opens, manager.GetReferenceCount(control));
+            other = new Thread(() => { for (int i = 0; i < opens; i++) control.Close(); });
+            other.Start();
+            for (int i = 0; i < opens; i++) control.Close();
+            other.Join();
+            Assert.False(control.IsOpen);
         }
 
         [Fact]
