@@ -178,14 +178,14 @@ namespace AD9864_74SpiGui
 
       public void UpdateRegisterValue()
       {
-        this.Register.SetValue(GetValue(
+        this.Register.SetValue(Convert.ToByte(GetValue(
               this.BitFieldOffset, this.RegisterOffset,
-              this.BitField.Value, this.Register.Value));
+              this.BitField.Value, this.Register.Value)));
         this.BitField.UpdateUi();
         this.Register.UpdateUi();
       }
 
-      private byte GetValue(ushort soffset, ushort toffset, ushort svalue, ushort tvalue)
+      private ushort GetValue(ushort soffset, ushort toffset, ushort svalue, ushort tvalue)
       {
         // Mask Unchanged Bits in Source Register
         ushort start = Convert.ToUInt16(soffset - this.Width + 1);
@@ -208,7 +208,7 @@ namespace AD9864_74SpiGui
         }
 
         // Update Target Register Value
-        for (byte i = 0; i < FPGA_REGISTER_WIDTH; i++)
+        for (byte i = 0; i < 2 * FPGA_REGISTER_WIDTH; i++)
         {
           if (i > toffset)
           {
@@ -219,16 +219,16 @@ namespace AD9864_74SpiGui
           {
             if ((ztest & (1 << i)) != 0)
             {
-              tvalue = Convert.ToByte(tvalue | (1 << i));
+              tvalue = Convert.ToUInt16(tvalue | (1 << i));
             }
             else
             {
-              tvalue = Convert.ToByte(tvalue & ~(1 << i));
+              tvalue = Convert.ToUInt16(tvalue & ~(1 << i));
             }
           }
         }
 
-        return Convert.ToByte(tvalue);
+        return tvalue;
       }
     }
 
@@ -403,15 +403,21 @@ namespace AD9864_74SpiGui
         else
         {
           ValueLocked = true;
-          if (sender is BitField)
+          try
           {
-            UpdateRegisterValues(sender as BitField);
+            if (sender is BitField)
+            {
+              UpdateRegisterValues(sender as BitField);
+            }
+            else if (sender is Register)
+            {
+              UpdateBitFieldValues(sender as Register);
+            }
           }
-          else if (sender is Register)
+          finally
           {
-            UpdateBitFieldValues(sender as Register);
+            ValueLocked = false;
           }
-          ValueLocked = false;
         }
       }
 
