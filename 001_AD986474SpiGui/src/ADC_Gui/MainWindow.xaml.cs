@@ -674,7 +674,7 @@ namespace AD9864_74SpiGui
         mw.clockReferenceFrequencyDivisor.Minimum = 3;
         mw.clockReferenceFrequencyDivisor.Maximum = 16383;
         ab.AddBitField(f17a5);
-        ab.AddBitSlice(new BitSlice(r0x10, 4, f17a5, 13, 5));
+        ab.AddBitSlice(new BitSlice(r0x10, 5, f17a5, 13, 6));
         ab.AddBitSlice(new BitSlice(r0x11, 7, f17a5, 7, 8));
         // 0x12: Clock Synthesizer Register 3
         var r0x12 = new Register(0x12, mw.reg0x12);
@@ -686,7 +686,7 @@ namespace AD9864_74SpiGui
         mw.clockSynthesizedFrequencyDivisor.Minimum = 3;
         mw.clockSynthesizedFrequencyDivisor.Maximum = 8191;
         ab.AddBitField(f19a4);
-        ab.AddBitSlice(new BitSlice(r0x12, 4, f19a4, 13, 5));
+        ab.AddBitSlice(new BitSlice(r0x12, 4, f19a4, 12, 5));
         ab.AddBitSlice(new BitSlice(r0x13, 7, f19a4, 7, 8));
         // 0x14: Clock Synthesizer Register 5
         var r0x14 = new Register(0x14, mw.reg0x14, 0x03);
