@@ -960,6 +960,13 @@ namespace AD9864_74SpiGui
       var rcal0 = GetRegisterFromAddress(0x00);
       var rcal1 = GetRegisterFromAddress(0x1C);
 
+      string msg = IsFpgaReady();
+      if (msg != null)
+      {
+        WriteError("Start Tuning Failure: Hardware Error \"" + msg + "\".");
+        return;
+      }
+
       if (b)
       {
         /* clock adjust */
