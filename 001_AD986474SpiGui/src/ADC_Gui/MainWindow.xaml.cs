@@ -1241,6 +1241,11 @@ namespace AD9864_74SpiGui
       {
         WriteError("Write File Failed: " + e.Message);
       }
+      finally
+      {
+        m_multiple_writes = false;
+        m_register_write_count = 0;
+      }
     }
 
     private void Reset(Boolean writelog = false)
@@ -1535,16 +1540,16 @@ namespace AD9864_74SpiGui
         return;
       }
 
-      int base_ndx = set * size;
-      int top_ndx = (set + 1) * (size - 1);
+      int base_ndx = set * FPGA_SPI_BUFFER_SIZE;
+      int top_ndx = base_ndx + size;
       Byte data;
 
       foreach (var ndx in delay_registers)
       {
-        if (Enumerable.Contains(Enumerable.Range(base_ndx, top_ndx), ndx) && ndx != 0)
+        if (Enumerable.Contains(Enumerable.Range(base_ndx + 1, top_ndx - base_ndx), ndx) && ndx != 0)
         {
-          var preg = (ndx - 1) / 8;
-          var poffset = (ndx - 1) % 8;
+          var preg = (ndx - base_ndx - 1) / 8;
+          var poffset = (ndx - base_ndx - 1) % 8;
 
           switch (0x90 | preg)
           {
