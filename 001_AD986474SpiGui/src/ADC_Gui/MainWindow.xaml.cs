@@ -1232,9 +1232,6 @@ namespace AD9864_74SpiGui
               inner--;
             }
           }
-
-          m_multiple_writes = false;
-          m_register_write_count = 0;
         }
       }
       catch (Exception e)
@@ -1541,12 +1538,11 @@ namespace AD9864_74SpiGui
       }
 
       int base_ndx = set * FPGA_SPI_BUFFER_SIZE;
-      int top_ndx = base_ndx + size;
       Byte data;
 
       foreach (var ndx in delay_registers)
       {
-        if (Enumerable.Contains(Enumerable.Range(base_ndx + 1, top_ndx - base_ndx), ndx) && ndx != 0)
+        if (Enumerable.Contains(Enumerable.Range(base_ndx + 1, size), ndx))
         {
           var preg = (ndx - base_ndx - 1) / 8;
           var poffset = (ndx - base_ndx - 1) % 8;
