@@ -100,11 +100,9 @@ namespace HadSdpSupport.ProtocolHandlers
 
 		internal void NotifyOpenHandler(ProtocolHandler handler)
 		{
-			int referenceCount;
-
 			lock (this.lockObject)
 			{
-				referenceCount = this.GetReferenceCount(handler);
+				int referenceCount = this.GetReferenceCount(handler);
 				if (referenceCount == 0)
 				{
 					this.DoNotifyOpenHandler(handler);
@@ -115,11 +113,9 @@ namespace HadSdpSupport.ProtocolHandlers
 
 		internal void NotifyCloseHandler(ProtocolHandler handler)
 		{
-			int referenceCount;
-
 			lock (this.lockObject)
 			{
-				referenceCount = this.GetReferenceCount(handler);
+				int referenceCount = this.GetReferenceCount(handler);
 				if (referenceCount > 0)
 				{
 					this.handlers[handler] = referenceCount - 1;
