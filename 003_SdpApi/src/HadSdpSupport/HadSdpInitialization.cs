@@ -9,7 +9,7 @@ namespace HadSdpSupport
 {
 	static class HadSdpInitialization
 	{
-		const string CommonPathKeyName = @"HKEY_LOCAL_MACHINE\SOFTWARE\DortaTor\Common";
+		const string CommonPathKeyName = @"HKEY_LOCAL_MACHINE\SOFTWARE\Analog Devices\Common";
 		const string CommonPathValueName = "Path";
 
 		const string RelativeHadv6FilePath = @"Had\Controller\Hadv6\Fpga\hadv6_default.mcs";
