@@ -152,10 +152,9 @@ namespace HadBoardApi.Fifo
         {
             FifoInterface.SetDeviceName(this.InstanceID);
 
-            short OldFpgaChipSelect = 0;
             HadSpiParameters SpiParamsFpga = new HadSpiParameters(1, 0, 1);
 
-            FifoInterface.SpiInitFirmware(OldFpgaChipSelect, SpiParamsFpga);
+            FifoInterface.SpiInitFirmware(FpgaChipSelect, SpiParamsFpga);
 
             byte[] oneByte = new byte[1];
             for (int byteCounter = 0; byteCounter < addressArray.Length; byteCounter++)
@@ -172,10 +171,9 @@ namespace HadBoardApi.Fifo
         {
             FifoInterface.SetDeviceName(this.InstanceID);
 
-            short OldFpgaChipSelect = 0;
             HadSpiParameters SpiParamsFpga = new HadSpiParameters(1, 0, 1);
 
-            FifoInterface.SpiInitFirmware(OldFpgaChipSelect, SpiParamsFpga);
+            FifoInterface.SpiInitFirmware(FpgaChipSelect, SpiParamsFpga);
 
             ushort[] value = new ushort[addressArray.Length];
             

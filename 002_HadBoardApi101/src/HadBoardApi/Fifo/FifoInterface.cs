@@ -153,11 +153,9 @@ namespace HadBoardApi.Fifo
         /// <param name="index">The index of the device.</param>
         public static string GetDeviceNameOf(short index)
         {
-            string name = string.Empty;
             StringBuilder stringBuilder = new StringBuilder(256);
             _GetDeviceNameOf(index, stringBuilder);
-            name = stringBuilder.ToString();
-            return name;
+            return stringBuilder.ToString();
         }
 
 
@@ -166,11 +164,9 @@ namespace HadBoardApi.Fifo
         /// </summary>
         public static string GetDeviceName()
         {
-            string name = string.Empty;
             StringBuilder stringBuilder = new StringBuilder(256);
             _GetDeviceName(stringBuilder);
-            name = stringBuilder.ToString();
-            return name;
+            return stringBuilder.ToString();
         }
 
         /// <summary>
@@ -188,13 +184,11 @@ namespace HadBoardApi.Fifo
         /// </summary>
         public static string GetBoardVersion()
         {
-            string name = string.Empty;
             StringBuilder str = new StringBuilder(256);
             int status = _BoardVersion(str);
             if (status == 1)
             {
-                name = str.ToString();
-                return name;
+                return str.ToString();
             }
 
             throw new BoardConnectionException(
@@ -486,7 +480,7 @@ namespace HadBoardApi.Fifo
         {
             short result = 0;
             int status = _GetFIFOFullFlag(ref result, fifoChannel);
-            bool fifoFullFlag = result == 1 ? true : false;
+            bool fifoFullFlag = result == 1;
 
             if (status == 1)
                 return fifoFullFlag;

@@ -303,7 +303,7 @@ namespace HadBoardApi.HadSdp
         public override void SpiInitInterface(short channel, HadSpiParameters param, bool isContinuousClockEnabled,
                                               bool isRWBitInverted, bool isAddressExtended)
         {
-            if (channel == 0)
+            if (channel == FpgaChipSelect)
             {
                 forwardSpiToFpga = true;
             }
@@ -1190,11 +1190,11 @@ namespace HadBoardApi.HadSdp
 
             if (isRWBitInverted)
             {
-                addressBytes[dataIndex] = isReadOperation ? addressBytes[dataIndex] : (byte)(addressBytes[dataIndex] | 0x80);
+                addressBytes[dataIndex] = isReadOperation ? addressBytes[dataIndex] : (byte)(addressBytes[dataIndex] | RWBit);
             }
             else
             {
-                addressBytes[dataIndex] = isReadOperation ? (byte)(addressBytes[dataIndex] | 0x80) : addressBytes[dataIndex];
+                addressBytes[dataIndex] = isReadOperation ? (byte)(addressBytes[dataIndex] | RWBit) : addressBytes[dataIndex];
             }
 
             return addressBytes;
