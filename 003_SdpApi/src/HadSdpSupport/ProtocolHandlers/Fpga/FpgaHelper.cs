@@ -100,17 +100,17 @@ namespace HadSdpSupport.ProtocolHandlers.Fpga
 		/// <returns></returns>
 		public static T[] GetData<T>(T[] data, int newLength)
 		{
-			T[] Result;
+			T[] result;
 
 			if (newLength == data.Length)
-				Result = data;
+				result = data;
 			else
 			{
-				Result = new T[newLength];
-				Array.Copy(data, Result, Math.Min(data.Length, Result.Length));
+				result = new T[newLength];
+				Array.Copy(data, result, Math.Min(data.Length, result.Length));
 			}
 
-			return Result;
+			return result;
 		}
 
 		public static void AssertDataInterfaceAddress(int address)

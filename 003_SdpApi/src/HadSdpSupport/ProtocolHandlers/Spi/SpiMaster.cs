@@ -278,20 +278,12 @@ namespace HadSdpSupport.ProtocolHandlers.Spi
 
 		private uint SetBit(uint number, int index)
 		{
-			int mutableNumber = (int)number;
-			mutableNumber = mutableNumber | (1 << index);
-
-			number = (uint)mutableNumber;
-			return (uint)mutableNumber;
+			return number | (1u << index);
 		}
 
 		private uint ClearBit(uint number, int index)
 		{
-			int mutableNumber = (int)number;
-			mutableNumber = mutableNumber & ~(1 << index);
-
-			number = (uint)mutableNumber;
-			return (uint)mutableNumber;
+			return number & ~(1u << index);
 		}
 	}
 }
