@@ -1063,7 +1063,7 @@ namespace AD9864_74SpiGui
         {
           var brd = HadBoard.Boards.Last();
           HadBoard.SelectBoard(brd.InstanceID);
-          brd.SpiInitInterface(0, new HadSpiParameters(1, 0, 1));
+          brd.SpiInitInterface(0, m_spi_parameters);
           connectButton.Content = "Re-Connect";
           WriteInfo(new LogWindow.LogMessage("Board: " + brd.Name + "/" + brd.InstanceID));
           ProgramFpga();
@@ -1547,44 +1547,44 @@ namespace AD9864_74SpiGui
           var preg = (ndx - base_ndx - 1) / 8;
           var poffset = (ndx - base_ndx - 1) % 8;
 
-          switch (0x90 | preg)
+          switch ((int)fpga_registers.SPI_REG_90 | preg)
           {
-            case (0x90):
+            case ((int)fpga_registers.SPI_REG_90):
               data = Convert.ToByte(HadBoard.Board.SpiRead((int)fpga_registers.SPI_REG_90) | (1 << poffset));
               WriteItalic(new LogWindow.LogMessage(FormatHex((int)fpga_registers.SPI_REG_90) + "\t" + FormatHex(data) + "\tWrite"));
               HadBoard.Board.SpiWrite((int)fpga_registers.SPI_REG_90, data);
               break;
-            case (0x91):
+            case ((int)fpga_registers.SPI_REG_91):
               data = Convert.ToByte(HadBoard.Board.SpiRead((int)fpga_registers.SPI_REG_91) | (1 << poffset));
               WriteItalic(new LogWindow.LogMessage(FormatHex((int)fpga_registers.SPI_REG_91) + "\t" + FormatHex(data) + "\tWrite"));
               HadBoard.Board.SpiWrite((int)fpga_registers.SPI_REG_91, data);
               break;
-            case (0x92):
+            case ((int)fpga_registers.SPI_REG_92):
               data = Convert.ToByte(HadBoard.Board.SpiRead((int)fpga_registers.SPI_REG_92) | (1 << poffset));
               WriteItalic(new LogWindow.LogMessage(FormatHex((int)fpga_registers.SPI_REG_92) + "\t" + FormatHex(data) + "\tWrite"));
               HadBoard.Board.SpiWrite((int)fpga_registers.SPI_REG_92, data);
               break;
-            case (0x93):
+            case ((int)fpga_registers.SPI_REG_93):
               data = Convert.ToByte(HadBoard.Board.SpiRead((int)fpga_registers.SPI_REG_93) | (1 << poffset));
               WriteItalic(new LogWindow.LogMessage(FormatHex((int)fpga_registers.SPI_REG_93) + "\t" + FormatHex(data) + "\tWrite"));
               HadBoard.Board.SpiWrite((int)fpga_registers.SPI_REG_93, data);
               break;
-            case (0x94):
+            case ((int)fpga_registers.SPI_REG_94):
               data = Convert.ToByte(HadBoard.Board.SpiRead((int)fpga_registers.SPI_REG_94) | (1 << poffset));
               WriteItalic(new LogWindow.LogMessage(FormatHex((int)fpga_registers.SPI_REG_94) + "\t" + FormatHex(data) + "\tWrite"));
               HadBoard.Board.SpiWrite((int)fpga_registers.SPI_REG_94, data);
               break;
-            case (0x95):
+            case ((int)fpga_registers.SPI_REG_95):
               data = Convert.ToByte(HadBoard.Board.SpiRead((int)fpga_registers.SPI_REG_95) | (1 << poffset));
               WriteItalic(new LogWindow.LogMessage(FormatHex((int)fpga_registers.SPI_REG_95) + "\t" + FormatHex(data) + "\tWrite"));
               HadBoard.Board.SpiWrite((int)fpga_registers.SPI_REG_95, data);
               break;
-            case (0x96):
+            case ((int)fpga_registers.SPI_REG_96):
               data = Convert.ToByte(HadBoard.Board.SpiRead((int)fpga_registers.SPI_REG_96) | (1 << poffset));
               WriteItalic(new LogWindow.LogMessage(FormatHex((int)fpga_registers.SPI_REG_96) + "\t" + FormatHex(data) + "\tWrite"));
               HadBoard.Board.SpiWrite((int)fpga_registers.SPI_REG_96, data);
               break;
-            case (0x97):
+            case ((int)fpga_registers.SPI_REG_97):
               data = Convert.ToByte(HadBoard.Board.SpiRead((int)fpga_registers.SPI_REG_97) | (1 << poffset));
               WriteItalic(new LogWindow.LogMessage(FormatHex((int)fpga_registers.SPI_REG_97) + "\t" + FormatHex(data) + "\tWrite"));
               HadBoard.Board.SpiWrite((int)fpga_registers.SPI_REG_97, data);
@@ -1594,7 +1594,7 @@ namespace AD9864_74SpiGui
       }
 
       var delay_time = (UInt64)((delay / 5.0) * Math.Pow(10, 2));
-      for (int i = 0, reg = 0x98; reg <= 0x9B; reg++, i++)
+      for (int i = 0, reg = (int)fpga_registers.SPI_REG_98; reg <= (int)fpga_registers.SPI_REG_9B; reg++, i++)
       {
         data = (Byte)((delay_time >> (i * 8)) & (0xFF));
         WriteItalic(new LogWindow.LogMessage(FormatHex((byte)reg) + "\t" + FormatHex(data) + "\tWrite"));
@@ -1607,12 +1607,12 @@ namespace AD9864_74SpiGui
       if (this.enable4WireSpi.IsChecked.Value)
       {
         WriteItalic(new LogWindow.LogMessage("0x3A" + "\t0x00" + "\tWrite"));
-        FpgaRegisterWrite(0x3A, Convert.ToByte(0x00));
+        FpgaRegisterWrite(0x3A, 0x00);
       }
       else
       {
         WriteItalic(new LogWindow.LogMessage("0x3A" + "\t0x01" + "\tWrite"));
-        FpgaRegisterWrite(0x3A, Convert.ToByte(0x08));
+        FpgaRegisterWrite(0x3A, 0x08);
       }
       Byte fpga_0x07 = FpgaSpiInit();
       if (!m_multiple_writes)
@@ -1631,7 +1631,7 @@ namespace AD9864_74SpiGui
       FpgaSpiTrigger(fpga_0x07);
 
       /* Read DUT Read Result from FPGA Register */
-      Byte fpga_0x0A = Convert.ToByte(HadBoard.Board.SpiRead(0x0A));
+      Byte fpga_0x0A = HadBoard.Board.SpiRead(0x0A);
 
       /* Log Result */
       WriteItalic(new LogWindow.LogMessage(FormatHex(0x0A) + "\t" + FormatHex(fpga_0x0A) + "\tRead"));
