@@ -189,22 +189,22 @@ namespace AD9864_74SpiGui
       {
         // Mask Unchanged Bits in Source Register
         ushort start = Convert.ToUInt16(soffset - this.Width + 1);
-        ushort sto = Convert.ToUInt16(toffset - this.Width + 1);
+        ushort tstart = Convert.ToUInt16(toffset - this.Width + 1);
         ushort tmask = 0;
         for (ushort i = start; i <= soffset; i++)
         {
           tmask = Convert.ToUInt16(tmask | (1 << i));
         }
-        ushort ztest = Convert.ToUInt16(svalue & tmask);
+        ushort sbits = Convert.ToUInt16(svalue & tmask);
 
         // Double Shift to Apply Relative Offset to Target Register
         for (ushort i = soffset; i < toffset; i++)
         {
-          ztest = Convert.ToUInt16(ztest << 1);
+          sbits = Convert.ToUInt16(sbits << 1);
         }
         for (ushort i = toffset; i < soffset; i++)
         {
-          ztest = Convert.ToUInt16(ztest >> 1);
+          sbits = Convert.ToUInt16(sbits >> 1);
         }
 
         // Update Target Register Value
@@ -215,9 +215,9 @@ namespace AD9864_74SpiGui
             break;
           }
 
-          if (i >= sto)
+          if (i >= tstart)
           {
-            if ((ztest & (1 << i)) != 0)
+            if ((sbits & (1 << i)) != 0)
             {
               tvalue = Convert.ToUInt16(tvalue | (1 << i));
             }
@@ -424,16 +424,16 @@ namespace AD9864_74SpiGui
       /* UpdateBitFieldValues should only be called by an associated register */
       private void UpdateBitFieldValues(Register r)
       {
-        bool ndxcond = true;
+        bool noBitSlice = true;
         foreach (BitSlice bm in BitSlices)
         {
           if (bm.Register == r)
           {
             bm.UpdateBitFieldValue();
-            ndxcond = false;
+            noBitSlice = false;
           }
         }
-        if (ndxcond)
+        if (noBitSlice)
         {
           r.UpdateUi();
         }
@@ -552,22 +552,22 @@ namespace AD9864_74SpiGui
         // 0x04: AGC Register 2
         var r0x04 = new Register(0x04, mw.reg0x04);
         ab.AddRegister(r0x04);
-        var f3_6 = new BitField("ATTEN", 1, mw.enableAttenuation);
+        var f3_7 = new BitField("ATTEN", 1, mw.enableAttenuation);
+        ab.AddBitField(f3_7);
+        ab.AddBitSlice(new BitSlice(r0x03, 7, f3_7, 0));
+        var f3_6 = new BitField("AGCG", 15, mw.agcGain);
         ab.AddBitField(f3_6);
-        ab.AddBitSlice(new BitSlice(r0x03, 7, f3_6, 0));
-        var f7_0 = new BitField("AGCG", 15, mw.agcGain);
-        ab.AddBitField(f7_0);
-        ab.AddBitSlice(new BitSlice(r0x03, 6, f7_0, 14, 7));
-        ab.AddBitSlice(new BitSlice(r0x04, 7, f7_0, 7, 8));
+        ab.AddBitSlice(new BitSlice(r0x03, 6, f3_6, 14, 7));
+        ab.AddBitSlice(new BitSlice(r0x04, 7, f3_6, 7, 8));
         // 0x05: AGC Register 3
         var r0x05 = new Register(0x05, mw.reg0x05);
         ab.AddRegister(r0x05);
-        var f11_7 = new BitField("AGCA", 4, mw.agcAttackBandwidth);
-        ab.AddBitField(f11_7);
-        ab.AddBitSlice(new BitSlice(r0x05, 7, f11_7, 3));
-        var f3_3 = new BitField("AGCD", 4, mw.agcDecayTime);
-        ab.AddBitField(f3_3);
-        ab.AddBitSlice(new BitSlice(r0x05, 3, f3_3, 3));
+        var f5_7 = new BitField("AGCA", 4, mw.agcAttackBandwidth);
+        ab.AddBitField(f5_7);
+        ab.AddBitSlice(new BitSlice(r0x05, 7, f5_7, 3));
+        var f5_3 = new BitField("AGCD", 4, mw.agcDecayTime);
+        ab.AddBitField(f5_3);
+        ab.AddBitSlice(new BitSlice(r0x05, 3, f5_3, 3));
         // 0x06: AGC Register 4
         var r0x06 = new Register(0x06, mw.reg0x06);
         ab.AddRegister(r0x06);
@@ -624,9 +624,9 @@ namespace AD9864_74SpiGui
         // 0x0B: LO Synthesizer Register 4
         var r0x0B = new Register(0x0B, mw.reg0x0B, 0x1D);
         ab.AddRegister(r0x0B);
-        var f11a4 = new BitField("LOA", 3, mw.loCounterA);
-        ab.AddBitField(f11a4);
-        ab.AddBitSlice(new BitSlice(r0x0A, 7, f11a4, 2));
+        var f10a7 = new BitField("LOA", 3, mw.loCounterA);
+        ab.AddBitField(f10a7);
+        ab.AddBitSlice(new BitSlice(r0x0A, 7, f10a7, 2));
         var f10 = new BitField("LOB", 13, mw.loCounterB);
         ab.AddBitField(f10);
         ab.AddBitSlice(new BitSlice(r0x0A, 4, f10, 12, 5));
@@ -953,7 +953,7 @@ namespace AD9864_74SpiGui
 
     private void StartTuning()
     {
-      Boolean b = this.enableClockCalibration.IsChecked == true;
+      Boolean clockCalibrationEnabled = this.enableClockCalibration.IsChecked == true;
       var rtune = GetRegisterFromAddress(0x3E);
       var rtest0 = GetRegisterFromAddress(0x38);
       var rtest1 = GetRegisterFromAddress(0x39);
@@ -967,7 +967,7 @@ namespace AD9864_74SpiGui
         return;
       }
 
-      if (b)
+      if (clockCalibrationEnabled)
       {
         /* clock adjust */
         WriteLogHeading("Start Tuning", "");
