@@ -212,6 +212,8 @@ namespace HadBoardApi.Tests
             Assert.Equal(new byte[] { 0x77, 0x88 }, board.SpiRead(0x20, 2));
             board.SpiWrite(new short[] { 0x30, 0x32 }, new byte[] { 1, 2 });
             Assert.Equal(new byte[] { 1, 2 }, board.SpiRead(new short[] { 0x30, 0x32 }));
+            board.FpgaSpiWrite(0x40, 0x5A);
+            Assert.Equal(0x5A, board.FpgaSpiRead(0x40));
 
             board.ConfigureFpga(ExistingFile());
             board.FillFifos(4);

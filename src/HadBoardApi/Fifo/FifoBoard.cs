@@ -73,11 +73,13 @@ namespace HadBoardApi.Fifo
 
         public override void SpiWriteRaw(byte[] writeData)
         {
+            FifoInterface.SetDeviceName(this.InstanceID);
             FifoInterface.SpiWriteRaw(writeData);
         }
 
         public override byte[] SpiReadRaw(byte[] data, int length)
         {
+            FifoInterface.SetDeviceName(this.InstanceID);
             return FifoInterface.SpiReadRaw(data, length);
         }
 
@@ -159,7 +161,7 @@ namespace HadBoardApi.Fifo
             byte[] oneByte = new byte[1];
             for (int byteCounter = 0; byteCounter < addressArray.Length; byteCounter++)
             {
-                oneByte[0] = (BitConverter.GetBytes(dataArray[byteCounter])[1]);
+                oneByte[0] = (BitConverter.GetBytes(dataArray[byteCounter])[0]);
 
                 SpiWrite((short) addressArray[byteCounter], oneByte);
             }

@@ -176,7 +176,7 @@ namespace HadBoardApi.Fifo
         public static void SetDeviceName(string name)
         {
             StringBuilder stringBuilder = new StringBuilder(name);
-            _SetDeviceName(stringBuilder);
+            HadExceptionWrapper(_SetDeviceName(stringBuilder));
         }
 
         /// <summary>
@@ -444,6 +444,7 @@ namespace HadBoardApi.Fifo
             int status = _SelectOutputWidth(mode);
             if (status != 1)
             {
+                HadExceptionWrapper(status);
                 if (status == ERRSETOUTPUTWIDTH)
                 {
                     throw new BoardApiException(
