@@ -135,6 +135,8 @@ namespace HadSdpSupport
 
 			if (boardID.Equals(sdpH1BoardId) == false || sdpH1FpgaFilePath == null)
 			{
+				sdpH1FpgaFilePath = null;
+
 				try
 				{
 					absolutePath = (string)Registry.GetValue(CommonPathKeyName, CommonPathValueName, null);
@@ -188,6 +190,8 @@ namespace HadSdpSupport
 
 			if (boardID.Equals(ads7V1BoardId) == false || ads7V1FpgaFilePath == null)
 			{
+				ads7V1FpgaFilePath = null;
+
 				try
 				{
 					absolutePath = (string)Registry.GetValue(CommonPathKeyName, CommonPathValueName, null);
@@ -201,6 +205,8 @@ namespace HadSdpSupport
 					{
 						// No need to look up
 						ads7V1FpgaFilePath = Path.Combine(absolutePath, DefaultRelativeAds7V1FilePath);
+
+						ads7V1BoardId = boardID;
 					}
 					else
 					{

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using HadBoardApi.HadBoardExceptions;
+using Microsoft.Win32;
 using sdpApi1;
 using Xunit;
 
@@ -134,6 +135,43 @@ namespace HadBoardApi.Tests
             Assert.False(board.IsFpgaConfigured);
             board.ConfigureFpga(ExistingFile());
             Assert.True(board.IsFpgaConfigured);
+        }
+
+        // On connecting, an SDP-H1 board configures its FPGA with the file that the install's lookup file names for
+        // its FMC daughter board, and with no file for a daughter board that the lookup file does not list.
+        [Fact]
+        public void AutoConfiguresTheFpgaForTheDaughterBoardOnly()
+        {
+            string install = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            string lookupFile = Path.Combine(install, "Had", "Controller", "SdpH1", "Fpga", "board_fpga_lookup.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(lookupFile));
+            File.WriteAllText(lookupFile, "<Boards><Board><Id>FMC-LISTED</Id><FpgaFiles><File><Name>listed.mcs</Name></File></FpgaFiles></Board></Boards>");
+            SdpBase sdp;
+            SdpManager.connect(SdpManager.findAllSDPs(SdpControllerType.SdpH1).Single(), out sdp, 0);
+            DaughterBoard daughterBoard = sdp.SystemDescription.DaughterBoards.Single();
+            string uniqueId = daughterBoard.UniqueId;
+
+            using (RegistryKey common = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Analog Devices\Common"))
+            {
+                object installPath = common.GetValue("Path");
+                common.SetValue("Path", install);
+                try
+                {
+                    daughterBoard.UniqueId = "FMC-LISTED";
+                    Assert.False(Board("SDP-H1").IsFpgaConfigured);
+                    File.WriteAllText(Path.Combine(install, @"Had\Controller\SdpH1\Fpga\listed.mcs"), "");
+                    daughterBoard.UniqueId = "FMC-UNLISTED";
+                    Assert.False(Board("SDP-H1").IsFpgaConfigured);
+                }
+                finally
+                {
+                    daughterBoard.UniqueId = uniqueId;
+                    if (installPath == null)
+                        common.DeleteValue("Path");
+                    else
+                        common.SetValue("Path", installPath);
+                }
+            }
         }
 
         // The exponent is the fill length's log2 rounded up, less 8, never below 0.
