@@ -1815,7 +1815,9 @@ namespace AD9864_74SpiGui
         WriteError("Register Read Failure: Hardware Error \"" + msg + "\".");
         return;
       }
+      m_memory_map.RegisterWriteEvent -= new RegisterWriteHandler(RegisterWrite);
       reg.SetValue(FpgaRegisterRead(reg.Address));
+      m_memory_map.RegisterWriteEvent += new RegisterWriteHandler(RegisterWrite);
     }
 
     private void ShowLogClicked(object sender, RoutedEventArgs e)
